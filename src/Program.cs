@@ -152,7 +152,7 @@ namespace Mpc
                             }
                         }
                         // The filters are applied in order and only clear bFound. A name or number
-                        // match also sets bFoundObj, which ends the file scan after this line.
+                        // match also sets bFoundObj, which ends the file scan once that entry is written.
                         if (sObj.mag >= mag) bFound = false;
                         if (bAll && sObj.nStatus != 0) bFound = false;
                         if (cName != "")
@@ -160,7 +160,7 @@ namespace Mpc
                             if (sObj.cName.IndexOf(cName) < 0)
                                 bFound = false;
                             else
-                                bFound = bFoundObj = true;
+                                bFoundObj = true;
                         }
                         // The year filter compares the comet's perihelion year. jahr holds over
                         // from the last comet record parsed.
@@ -170,7 +170,7 @@ namespace Mpc
                             if (iObj != sObj.Nr)
                                 bFound = false;
                             else
-                                bFound = bFoundObj = true;
+                                bFoundObj = true;
                         }
                         if (bFound)
                         {
@@ -195,9 +195,9 @@ namespace Mpc
                         if (line.Length >= 10 && line.Substring(0,10 ) == "----------") 
                             bInit = true;
                     }
-                    // A "+Name" or "++n" match stops at the first matching entry, even if later
-                    // entries would also match.
-                    if (bFoundObj) break; 
+                    // A "+Name" or "++n" match stops at the first matching entry that passes the
+                    // other filters, even if later entries would also match.
+                    if (bFoundObj && bFound) break; 
                 }
                 if (iZ > 1 )
                     Console.WriteLine(iZ.ToString() + " Dateien geschrieben");

@@ -165,7 +165,7 @@ namespace Mpc
             {
                 case 0:
                     //-------------------|=datum -> doy via wn|----------------------
-                    if (((year % 4) == 0) && (year != 2000))   /* 29 tage im febr in schaltjahren        */
+                    if ((year % 4) == 0)   /* 29 tage im febr in schaltjahren        */
                         imonat[1] = 29;
                     i = 0;
                     doy = 0;          /* bestimmung der anzahl tage seit 1.1.          */
@@ -194,7 +194,7 @@ namespace Mpc
                     {
                         day = day - (imonat[month - 1] + j);
                         month = month + 1;
-                        if (((month == 2) && (((year % 4) == 0) && (year != 2000))))
+                        if (((month == 2) && ((year % 4) == 0)))
                             j = 1;
                         else
                             j = 0;

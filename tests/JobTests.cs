@@ -105,11 +105,15 @@ namespace Mpc.Tests
         }
 
         [Fact]
-        public void NameAndNumberFiltersStopAtTheFirstMatch()
+        public void NameAndNumberFiltersStopAtTheFirstMatchThatPassesTheOthers()
         {
             Assert.Equal(new[] { "PANSTARRS_C2017K2.kom" }, Run(Comets, "-kom", "+PANSTAR").Files);
             Assert.Equal(new[] { "Hale-Bopp_C1995O1.kom" }, Run(Comets, "-kom", "+C/1995_O1").Files);
             Assert.Equal(new[] { "Vesta.kpl" }, Run(Planets, "++4").Files);
+            // The other filters still hold: C/2017 K2 (mag 6.0) is passed over for C/2011 L4,
+            // and Eros (H 10.4) is fainter than the default limit.
+            Assert.Equal(new[] { "PANSTARRS_C2011L4.kom" }, Run(Comets, "-kom", "-mag6", "+PANSTAR").Files);
+            Assert.Empty(Run(Planets, "++433").Files);
         }
 
         [Fact]
