@@ -15,11 +15,10 @@ namespace Mpc
         static void Main(string[] args)
         {
             int iZ = 0;
-            int jahr = 0; int monat = 0; int tag = 0; int iStd = 0; int iWt = 0;
+            int jahr = 0; int monat = 0; int tag = 0; int iWt = 0;
             string cIn = ""; string cName = ""; bool bInit = false; 
             bool bKom = false;
             bool bFound = false;
-            bool bStatZ = false;
             double mag = 8.0;
             double dZeit = 0;
             double dEpoch = 0;
