@@ -13,29 +13,29 @@ namespace Mpc
         public String YyyyMmDd(String sIn)
         {
             long l = 0;
-            int i, j, k;
+            int iJahr, iMon, iTag;
             if (sIn.StartsWith("J")) l = 1900;
             if (sIn.StartsWith("K")) l = 2000;
             if (sIn.StartsWith("L")) l = 2100;
             // Index 4 holds the day and index 3 the month; '0'-'9' map to 0-9 and 'A' upward map
             // to 10 upward.
-            char c1 = Convert.ToChar(sIn.Substring(4, 1));
-            char c2 = Convert.ToChar(sIn.Substring(3, 1));
-            if (c1 <= '9')
-                k = c1 - 48;
+            char cTag = Convert.ToChar(sIn.Substring(4, 1));
+            char cMon = Convert.ToChar(sIn.Substring(3, 1));
+            if (cTag <= '9')
+                iTag = cTag - 48;
             else
-                k = (c1 - 65 + 10);
-            if (c2 <= '9')
-                j = c2 - 48;
+                iTag = (cTag - 65 + 10);
+            if (cMon <= '9')
+                iMon = cMon - 48;
             else
-                j = (c2 - 65 + 10);
+                iMon = (cMon - 65 + 10);
 
             // The input must be at least five characters, or Substring throws. A first letter
             // other than J, K or L leaves the century at 0.
-            i = Convert.ToInt16(sIn.Substring(1, 2));
-            l = l + i;
-            l = l * 100 + j;
-            l = l * 100 + k;
+            iJahr = Convert.ToInt16(sIn.Substring(1, 2));
+            l = l + iJahr;
+            l = l * 100 + iMon;
+            l = l * 100 + iTag;
 
             // The day is added as a plain number, so a single-digit day never gets a leading zero.
             // It still lands in the last two places because the value is multiplied by 100 first.
@@ -57,17 +57,14 @@ namespace Mpc
                 if (cIn.ElementAt(0) == 'K') iJahr = 2000;
                 iJahr = iJahr + 10 * (cIn.ElementAt(1) - 48);
                 iJahr = iJahr + (cIn.ElementAt(2) - 48);
-                // The local names are swapped: iTag receives the month character (index 3) and
-                // iMon the day character (index 4). The juldat call below passes them swapped
-                // back, so month and day arrive in the right parameters.
-                iTag = cIn.ElementAt(3) - 48;
-                if (cIn.ElementAt(3) >= 65) iTag = cIn.ElementAt(3) - 65 + 10;
-                iMon = cIn.ElementAt(4) - 48;
-                if (cIn.ElementAt(4) >= 65) iMon = cIn.ElementAt(4) - 65 + 10;
+                // Index 3 holds the month and index 4 the day.
+                iMon = cIn.ElementAt(3) - 48;
+                if (cIn.ElementAt(3) >= 65) iMon = cIn.ElementAt(3) - 65 + 10;
+                iTag = cIn.ElementAt(4) - 48;
+                if (cIn.ElementAt(4) >= 65) iTag = cIn.ElementAt(4) - 65 + 10;
 
-                // Argument order in juldat is time, day, month, year, so iMon (the day) goes in as
-                // the day and iTag (the month) as the month.
-                juldat(1, ref Sec, ref iMon, ref iTag, ref iJahr, ref dEpoche, ref wt);
+                // Argument order in juldat is time, day, month, year.
+                juldat(1, ref Sec, ref iTag, ref iMon, ref iJahr, ref dEpoche, ref wt);
             }
             return dEpoche;
         }
