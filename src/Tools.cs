@@ -94,8 +94,7 @@ namespace Mpc
                 {
                     // The Gregorian correction is leap centuries minus all centuries. For jyear
                     // 2017 that is 5-20 = -15.
-                    gc = (long)(Convert.ToInt32(jyear) / 400) -
-                         (long)(Convert.ToInt32(jyear) / 100);
+                    gc = jyear / 400 - jyear / 100;
                 }
 
                 /* Formel : s. NAO, S. 637 */
