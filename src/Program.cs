@@ -101,13 +101,13 @@ namespace Mpc
                                 dZeit = 24.0 * (dZeit - tag);
                                 MyTools.juldat(1, ref dZeit, ref tag, ref monat, ref jahr, ref dEpoch, ref iWt);
                                 sObj.T = dEpoch;
-                                sObj.p = double.Parse(aLine[4], ci);
+                                sObj.q = double.Parse(aLine[4], ci);
                                 sObj.e = double.Parse(aLine[5], ci);
                                 // For elliptic orbits only, a = q/(1-e). Example: q=0.5, e=0.75
                                 // gives a=2. Otherwise a keeps the 99.99 marker and is not written
                                 // out.
                                 if (sObj.e < 1.0)
-                                    sObj.a = sObj.p / (1.0 - sObj.e);
+                                    sObj.a = sObj.q / (1.0 - sObj.e);
                                 sObj.omega = double.Parse(aLine[6], ci);
                                 sObj.knoten = double.Parse(aLine[7], ci);
                                 sObj.inkl = double.Parse(aLine[8], ci);
@@ -250,7 +250,7 @@ namespace Mpc
         public double inkl { get; set; }
         public double e { get; set; }
         public double a { get; set; }
-        public double p { get; set; }
+        public double q { get; set; }
         public double Durchkm { get; set; }
         public double T { get; set; }
         public double mag { get; set; }
@@ -387,7 +387,7 @@ namespace Mpc
             if (a != 99.99) sw.WriteLine("a=" + a.ToString("F7", culture));
             if (bKomet)
             {
-                sw.WriteLine("q=" + p.ToString("F7", culture));
+                sw.WriteLine("q=" + q.ToString("F7", culture));
                 sw.WriteLine("T=" + T.ToString("F4", culture));
             }
             else
