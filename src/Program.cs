@@ -341,7 +341,7 @@ namespace Mpc
         {
             int iSym;
             string cAus, cTeilName;
-            string cO1 = cName;
+            string cOrigName = cName;
             cName = cName.Replace("/", "_");
             var culture = new System.Globalization.CultureInfo("en-GB");
             var culture2 = new System.Globalization.CultureInfo("de-DE");
@@ -350,7 +350,7 @@ namespace Mpc
             {
                 // Matching uses the name before the '/' replacement, and the entry must also be of
                 // the same kind, comet or minor planet.
-                if (("+" + cO1).IndexOf(o1.cObj) >= 0 && bKomet == o1.bIsKom)
+                if (("+" + cOrigName).IndexOf(o1.cObj) >= 0 && bKomet == o1.bIsKom)
                 {
                 Durchkm = o1.dDurchm;
                 Masse = o1.dMasse;
@@ -380,7 +380,7 @@ namespace Mpc
             // An existing file of the same name is overwritten. Names that reduce to the same file
             // name overwrite each other.
             StreamWriter sw = new StreamWriter(cAus, false, Encoding.GetEncoding(1252));
-            sw.WriteLine (cO1);
+            sw.WriteLine (cOrigName);
             if (Nr > 0) sw.WriteLine("Nr=" + Nr.ToString("0"));
             sw.WriteLine("Epoche=" + cEpoche);
             sw.WriteLine("e=" + e.ToString("F7", culture));
