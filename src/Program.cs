@@ -344,7 +344,6 @@ namespace Mpc
             string cOrigName = cName;
             cName = cName.Replace("/", "_");
             var culture = new System.Globalization.CultureInfo("en-GB");
-            var culture2 = new System.Globalization.CultureInfo("de-DE");
 
             foreach (Objekt.oDM o1 in pDurchmesser)
             {
@@ -415,7 +414,7 @@ namespace Mpc
             }
             if (Masse > 0)
                 sw.WriteLine("Ma=" + Masse.ToString("E3", culture));
-            sw.WriteLine("Äqui=2000".ToString (culture2));
+            sw.WriteLine("Äqui=2000");
 
             sw.Close();
         }
