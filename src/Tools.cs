@@ -49,7 +49,7 @@ namespace Mpc
         {
             Double dEpoche = 0;
             int iJahr, iTag = 0, iMon = 0, wt = 0;
-            Double Sec = 0.0;
+            Double dStd = 0.0;
 
             if (cIn.Length == 5)
             {
@@ -64,7 +64,7 @@ namespace Mpc
                 if (cIn.ElementAt(4) >= 65) iTag = cIn.ElementAt(4) - 65 + 10;
 
                 // Argument order in juldat is time, day, month, year.
-                juldat(1, ref Sec, ref iTag, ref iMon, ref iJahr, ref dEpoche, ref wt);
+                juldat(1, ref dStd, ref iTag, ref iMon, ref iJahr, ref dEpoche, ref wt);
             }
             return dEpoche;
         }
